@@ -94,7 +94,7 @@ public static class Program
             {
                 // Release failures are swallowed so they cannot replace the exit code already
                 // returned.
-                try { Marshal.ReleaseComObject(z); } catch {}
+                try { z.Disconnect(); Marshal.ReleaseComObject(z); } catch {}
             }
         }
     }

@@ -14,17 +14,13 @@ public class CZKEMClass
     private StreamReader? reader;
     private StreamWriter? writer;
 
-    public bool SetCommPassword(int commKey)
-    {
-        this.commKey = commKey;
-        return true;
-    }
+    public void SetCommPassword(int commKey) => this.commKey = commKey;
 
     public bool Connect_Net(string ip, int port)
     {
         try
         {
-            var stream = new TcpClient(ip, port).GetStream();
+            var stream = new TcpClient(ip, port) { ReceiveTimeout = 5000 }.GetStream();
             (reader, writer) = (new StreamReader(stream), new StreamWriter(stream) { AutoFlush = true });
         }
         catch (SocketException)
@@ -60,11 +56,9 @@ public class CZKEMClass
         return true;
     }
 
-    public bool GetLastError(ref int errorCode)
-    {
-        errorCode = lastError;
-        return true;
-    }
+    public void Disconnect() => reader?.Dispose();
+
+    public void GetLastError(ref int errorCode) => errorCode = lastError;
 
     // Sends the request, if any, and reads one answer line.
     private string? Ask(string? request)

@@ -30,7 +30,6 @@ public static class Device
                 {
                     var records = File.ReadAllLines(file);
                     if (request == "STATUS 6") writer.WriteLine(records.Length);
-                    else if (request != "LOGS") writer.WriteLine("ERR");
                     else
                     {
                         foreach (var record in records) writer.WriteLine(record);

@@ -22,7 +22,10 @@ public class ProgramTests
         var output = new StringWriter();
         Console.SetOut(output);
         var port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
-        return (Program.Main(new[] { "127.0.0.1", port, key }), output.ToString());
+        var args = new[] { "127.0.0.1", port, key };
+        // The device serves one client at a time, so a second run needs the first to disconnect.
+        Program.Main(args);
+        return (Program.Main(args), output.ToString());
     }
 
     [Fact]
