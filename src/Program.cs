@@ -61,14 +61,10 @@ public static class Program
             var ssrCount = 0;
             if (readGeneral)
             {
-                var enrollNumber = "";
-                var dw1 = 0; var dw2 = 0; var dw3 = 0; var dw4 = 0; var dw5 = 0;
-                var dw6 = 0; var dw7 = 0; var dw8 = 0; var dw9 = 0;
                 var idx = 0;
                 // The loop ends when the SDK returns false, which covers both the end of the
                 // buffer and a read failure.
-                while (z.SSR_GetGeneralLogData(machineNumber, out enrollNumber, out dw1, out dw2, out dw3, out dw4,
-                    out dw5, out dw6, out dw7, out dw8, ref idx))
+                while (z.SSR_GetGeneralLogData(machineNumber, out _, out _, out _, out _, out _, out _, out _, out _, out _, ref idx))
                 {
                     ssrCount++;
                 }
