@@ -61,10 +61,10 @@ public static class Program
             var ssrCount = 0;
             if (readGeneral)
             {
-                var idx = 0;
+                var workCode = 0;
                 // The loop ends when the SDK returns false, which covers both the end of the
                 // buffer and a read failure.
-                while (z.SSR_GetGeneralLogData(machineNumber, out _, out _, out _, out _, out _, out _, out _, out _, out _, ref idx))
+                while (z.SSR_GetGeneralLogData(machineNumber, out _, out _, out _, out _, out _, out _, out _, out _, out _, ref workCode))
                 {
                     ssrCount++;
                 }
